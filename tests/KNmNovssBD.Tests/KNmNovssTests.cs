@@ -14,11 +14,9 @@ namespace KNmNovssBD.Tests {
         private string error;
         private object owner;
 
-        private static KNmNovss Conectar(int puerto) {
+        private KNmNovss Conectar(int puerto) {
             KNmNovss bd = new KNmNovss();
             bd.Set_Appserver("127.0.0.1:" + puerto, "KNmNovssWCF");
-            object datos;
-            string error;
             Assert.Equal(0, bd.ProgramLogin(new object[] { "ana" }, out datos, out error));
             return bd;
         }
