@@ -27,15 +27,16 @@ namespace KNmNovssBD.Tests {
         }
 
         [Fact]
-        public void ProgramLoginSinServidorDevuelveCeroYElError() {
+        public void ProgramLoginSinServidorDevuelveUnoYElError() {
             TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
             libre.Start();
             int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
             libre.Stop();
             KNmNovss bd = new KNmNovss();
             bd.Set_Appserver("127.0.0.1:" + puerto, "KNmNovssWCF");
-            Assert.Equal(0, bd.ProgramLogin(new object[] { "ana" }, out datos, out error));
+            Assert.Equal(1, bd.ProgramLogin(new object[] { "ana" }, out datos, out error));
             Assert.Contains("127.0.0.1:" + puerto, error);
+            Assert.Contains("127.0.0.1:" + puerto, Assert.Throws<COMException>(() => bd.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error)).Message);
         }
 
         [Fact]

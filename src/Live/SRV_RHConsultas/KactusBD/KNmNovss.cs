@@ -316,13 +316,13 @@ namespace KNmNovssBD {
             {
                 p_data_out = (Object)0;
                 p_txtError = ue.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ue)
             {
                 p_data_out = (Object)0;
                 p_txtError = ue.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
