@@ -3,13 +3,13 @@ using System.ServiceModel;
 
 namespace KactusDiscovery {
     /// <summary>
-    /// Canal WCF al servicio valueB del servidor de aplicacion valueA (host:puerto)
+    /// Canal WCF al servicio del servidor de aplicacion: net.tcp://servidor/servicio, servidor como host:puerto
     ///</summary>
     public class ServiceWrapper<T> {
 
-        public ServiceWrapper(string valueA, string valueB) {
+        public ServiceWrapper(string servidor, string servicio) {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             Channel = factory.CreateChannel();
         }
 

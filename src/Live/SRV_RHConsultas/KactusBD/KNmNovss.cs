@@ -13,7 +13,7 @@ namespace KNmNovssBD {
     [System.Runtime.InteropServices.ComVisibleAttribute(true)]
     [System.Runtime.InteropServices.GuidAttribute("C1FB3945-C8D5-4359-A4B4-F2B15CD2B434")]
     public interface IKNmNovss {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -53,20 +53,20 @@ namespace KNmNovssBD {
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB) {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerService>(valueA, valueB).Channel;
+        public void Set_Appserver(string pStServidor, string pStServicio) {
+            this.g_servidor = pStServidor;
+            this.g_servicio = pStServicio;
+            this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerService>(pStServidor, pStServicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e) {
