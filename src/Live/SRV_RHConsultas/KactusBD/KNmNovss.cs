@@ -314,13 +314,13 @@ namespace KNmNovssBD {
             }
             catch (CommunicationException ue)
             {
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = ue.Message;
                 return 1;
             }
             catch (TimeoutException ue)
             {
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = ue.Message;
                 return 1;
             }
@@ -372,8 +372,7 @@ namespace KNmNovssBD {
         {
             try
             {
-                DateTime _pDataOUT = com.BuscarFechaServidor();
-                return _pDataOUT;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ue)
             {
@@ -449,8 +448,7 @@ namespace KNmNovssBD {
             try
             {
                 object[] _pDataIN = (object[])pDataIN;
-                int _pDataOUT = com.GenerarRMT(_pDataIN);
-                return _pDataOUT;
+                return com.GenerarRMT(_pDataIN);
             }
             catch (FaultException ue)
             {
